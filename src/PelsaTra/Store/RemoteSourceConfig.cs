@@ -74,8 +74,8 @@ public static class RemoteSourceConfig
         if (root is null) return null;
         var builder = new UriBuilder(root);
         string basePath = root.AbsolutePath.TrimEnd('/');
-        builder.Path = string.Join('/', new[] { basePath }.Concat(parts)
-            .Where(p => p.Length > 0).Select(Uri.EscapeDataString));
+        builder.Path = string.Join('/', new[] { basePath }.Concat(parts.Select(Uri.EscapeDataString))
+            .Where(p => p.Length > 0));
         return builder.Uri;
     }
 
