@@ -392,6 +392,7 @@ public sealed class WallpaperCardView : Border
         {
             case RemoteDownloadState.Downloading:
                 _downloadOverlay.Visibility = Visibility.Visible;
+                _downloadOverlay.Child = _progressPanel;
                 _progressPanel.Visibility = Visibility.Visible;
                 if (_library.DownloadProgressFor(_wallpaper) is DownloadProgressInfo info)
                     UpdateDownloadProgress(info);
@@ -430,7 +431,7 @@ public sealed class WallpaperCardView : Border
             Foreground = new SolidColorBrush(Color.FromRgb(255, 138, 138)),
             TextAlignment = System.Windows.TextAlignment.Center
         };
-        failed.MouseLeftButtonDown += async (_, e) =>
+        failed.MouseLeftButtonUp += async (_, e) =>
         {
             e.Handled = true;
             await _library.DownloadAsync(_wallpaper, null);
