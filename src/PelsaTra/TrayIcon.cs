@@ -44,7 +44,9 @@ public sealed class TrayIcon : IDisposable
             if (isLight != _lastTaskbarLight)
             {
                 _lastTaskbarLight = isLight;
+                var old = _notifyIcon.Icon;
                 _notifyIcon.Icon = DrawIcon();
+                old?.Dispose();
             }
         }
         catch { }

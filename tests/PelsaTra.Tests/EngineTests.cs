@@ -10,7 +10,7 @@ public class EngineTests
     private readonly List<(string Path, WallpaperScalingMode Mode)> _desktop = new();
 
     private DesktopWallpaperEngine NewEngine(TestStore store) =>
-        new(store.Settings, (path, mode) => _desktop.Add((path, mode)));
+        new(store.Settings, (path, mode) => { _desktop.Add((path, mode)); return true; });
 
     [Fact]
     public void ApplyingAnImportedPictureHandsTheDesktopItsPathAndScalingMode()

@@ -10,10 +10,10 @@ public sealed class DesktopWallpaperEngine
 {
     private const string ScalingModeKey = "wallpaperScalingMode";
     private readonly AppSettings _settings;
-    private readonly Action<string, WallpaperScalingMode> _setDesktopWallpaper;
+    private readonly Func<string, WallpaperScalingMode, bool> _setDesktopWallpaper;
 
-    /// <param name="setDesktopWallpaper">桌面宿主：把图片路径按缩放方式设为壁纸（Windows 上为 <see cref="WindowsDesktop.SetWallpaper"/>）。</param>
-    public DesktopWallpaperEngine(AppSettings settings, Action<string, WallpaperScalingMode> setDesktopWallpaper)
+    /// <param name="setDesktopWallpaper">桌面宿主：把图片路径按缩放方式设为壁纸，返回是否成功（Windows 上为 <see cref="WindowsDesktop.SetWallpaper"/>）。</param>
+    public DesktopWallpaperEngine(AppSettings settings, Func<string, WallpaperScalingMode, bool> setDesktopWallpaper)
     {
         _settings = settings;
         _setDesktopWallpaper = setDesktopWallpaper;
@@ -29,7 +29,7 @@ public sealed class DesktopWallpaperEngine
         set => _settings.SetEnum(ScalingModeKey, value);
     }
 
-    /// <summary>应用壁纸；尚未下载的云端图片不应用，返回 false。</summary>
+    /// <summary>应用壁纸；尚未下载的云端图片不应用，桌面未接受也返回 false。</summary>
     public bool Apply(Wallpaper wallpaper)
     {
         string? path = wallpaper.Kind switch
@@ -37,8 +37,7 @@ public sealed class DesktopWallpaperEngine
             StillImageKind image => File.Exists(image.Path) ? image.Path : null,
             _ => Render(wallpaper)
         };
-        if (path is null) return false;
-        _setDesktopWallpaper(path, ScalingMode);
+        if (path is null || !_setDesktopWallpaper(path, ScalingMode)) return false;
         ActiveWallpaper = wallpaper;
         ActiveWallpaperChanged?.Invoke(wallpaper);
         return true;

@@ -4,14 +4,14 @@ using PelsaTra.Models;
 
 namespace PelsaTra.Engine;
 
-/// <summary>Windows 桌面：写入缩放方式后通过 SystemParametersInfo 设置壁纸。</summary>
+/// <summary>Windows 桌面：写入缩放方式后通过 SystemParametersInfo 设置壁纸，返回系统是否接受。</summary>
 public static class WindowsDesktop
 {
     private const uint SPI_SETDESKWALLPAPER = 0x0014;
     private const uint SPIF_UPDATEINIFILE = 0x01;
     private const uint SPIF_SENDCHANGE = 0x02;
 
-    public static void SetWallpaper(string path, WallpaperScalingMode mode)
+    public static bool SetWallpaper(string path, WallpaperScalingMode mode)
     {
         string style = mode switch
         {
@@ -25,7 +25,7 @@ public static class WindowsDesktop
             key?.SetValue("WallpaperStyle", style);
             key?.SetValue("TileWallpaper", "0");
         }
-        SystemParametersInfo(SPI_SETDESKWALLPAPER, 0, path, SPIF_UPDATEINIFILE | SPIF_SENDCHANGE);
+        return SystemParametersInfo(SPI_SETDESKWALLPAPER, 0, path, SPIF_UPDATEINIFILE | SPIF_SENDCHANGE);
     }
 
     [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]

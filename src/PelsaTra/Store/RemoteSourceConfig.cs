@@ -56,7 +56,7 @@ public static class RemoteSourceConfig
         if (!Uri.TryCreate(raw.Trim(), UriKind.Absolute, out var uri)) return null;
         if (uri.UserInfo.Length > 0) return null;
         string scheme = uri.Scheme.ToLowerInvariant(), host = uri.Host.ToLowerInvariant();
-        bool loopback = host is "localhost" or "127.0.0.1" or "::1";
+        bool loopback = host is "localhost" or "127.0.0.1" or "[::1]";
         if (scheme != "https" && !(scheme == "http" && loopback)) return null;
         return new UriBuilder(uri) { Query = "", Fragment = "" }.Uri;
     }

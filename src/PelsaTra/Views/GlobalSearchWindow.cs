@@ -146,8 +146,8 @@ public sealed class GlobalSearchWindow : Wpf.Ui.Controls.FluentWindow
     {
         if (wallpaper.RemoteFileUrl != null && _library.DownloadStateFor(wallpaper).GetValueOrDefault() != RemoteDownloadState.Downloaded)
             await _library.DownloadAsync(wallpaper, null);
-        _engine.Apply(wallpaper);
-        _library.SetCurrent(wallpaper);
+        if (_engine.Apply(wallpaper))
+            _library.SetCurrent(wallpaper);
         Close();
     }
 }

@@ -483,8 +483,8 @@ public abstract class WallpaperBrowsePage : Page
             // Download a remote wallpaper first (no-op once already on disk).
             if (hero.RemoteFileUrl != null && Library.DownloadStateFor(hero) != RemoteDownloadState.Downloaded)
                 await Library.DownloadAsync(hero);
-            Engine.Apply(hero);
-            Library.SetCurrent(hero);
+            if (Engine.Apply(hero))
+                Library.SetCurrent(hero);
         };
         buttons.Children.Add(setButton);
         var detailButton = new Wpf.Ui.Controls.Button

@@ -32,7 +32,7 @@ public sealed class AppSettings
     /// <summary>进程级共享实例。</summary>
     public static AppSettings Shared
     {
-        get => _shared ?? (_shared = new AppSettings());
+        get => LazyInitializer.EnsureInitialized(ref _shared, () => new AppSettings());
         set => _shared = value;
     }
     private static AppSettings? _shared;
@@ -65,18 +65,25 @@ public sealed class AppSettings
                 foreach (var (k, v) in dict) _values[k] = v;
             }
         }
-        catch { }
+        catch
+        {
+            // 读不了的文件留一份副本，免得下次保存把其余设置覆盖掉。
+            try { File.Copy(_filePath, _filePath + ".bak", overwrite: true); }
+            catch { }
+        }
     }
 
     public void Save()
     {
-        Dictionary<string, string?> snapshot;
-        lock (_sync) snapshot = new Dictionary<string, string?>(_values, StringComparer.Ordinal);
-        try
+        lock (_sync)
         {
-            File.WriteAllText(_filePath, JsonSerializer.Serialize(snapshot, JsonOptions));
+            Dictionary<string, string?> snapshot = new(_values, StringComparer.Ordinal);
+            try
+            {
+                File.WriteAllText(_filePath, JsonSerializer.Serialize(snapshot, JsonOptions));
+            }
+            catch { }
         }
-        catch { }
     }
 
     public string? GetString(string key)
