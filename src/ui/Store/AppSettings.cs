@@ -77,10 +77,9 @@ public sealed class AppSettings
     {
         lock (_sync)
         {
-            Dictionary<string, string?> snapshot = new(_values, StringComparer.Ordinal);
             try
             {
-                File.WriteAllText(_filePath, JsonSerializer.Serialize(snapshot, JsonOptions));
+                File.WriteAllText(_filePath, JsonSerializer.Serialize(_values, JsonOptions));
             }
             catch { }
         }
