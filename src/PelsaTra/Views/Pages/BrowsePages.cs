@@ -412,9 +412,9 @@ public sealed class MyWallpapersPage : ScrollViewer
         var name = new TextBlock { Text = title, FontSize = 16, FontWeight = FontWeights.SemiBold, VerticalAlignment = VerticalAlignment.Center };
         name.SetResourceReference(TextBlock.ForegroundProperty, "TextFillColorPrimaryBrush");
         row.Children.Add(name);
-        var c = new TextBlock { Text = count.ToString(), FontSize = 12, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 2, 0, 0) };
-        c.SetResourceReference(TextBlock.ForegroundProperty, "TextFillColorSecondaryBrush");
-        row.Children.Add(c);
+        var countLabel = new TextBlock { Text = count.ToString(), FontSize = 12, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 2, 0, 0) };
+        countLabel.SetResourceReference(TextBlock.ForegroundProperty, "TextFillColorSecondaryBrush");
+        row.Children.Add(countLabel);
         return new Border { Child = row, Margin = new Thickness(0, 4, 0, 0) };
     }
 
