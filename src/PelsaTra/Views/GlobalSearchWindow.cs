@@ -6,7 +6,6 @@ using PelsaTra.Engine;
 using PelsaTra.Models;
 using PelsaTra.Store;
 using WinControls = System.Windows.Controls;
-using WpfBox = System.Windows;
 
 namespace PelsaTra.Views;
 
@@ -132,14 +131,13 @@ public sealed class GlobalSearchWindow : Wpf.Ui.Controls.FluentWindow
         sub.SetResourceReference(WinControls.TextBlock.ForegroundProperty, "TextFillColorSecondaryBrush");
         stack.Children.Add(sub);
 
-        var item = new WinControls.ListBoxItem
+        return new WinControls.ListBoxItem
         {
             Content = stack,
             Tag = wallpaper,
             Padding = new Thickness(10, 4, 10, 4),
-            HorizontalContentAlignment = WpfBox.HorizontalAlignment.Stretch
+            HorizontalContentAlignment = HorizontalAlignment.Stretch
         };
-        return item;
     }
 
     private async void ApplyWallpaper(Wallpaper wallpaper)

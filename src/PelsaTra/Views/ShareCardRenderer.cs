@@ -125,7 +125,7 @@ namespace PelsaTra.Views
                     subtitle = $"{wallpaper.LocalizedCategoryDisplay} · {L10n.Tr(firstTag, firstTag)}";
                 DrawText(dc, subtitle, 24, FontWeights.Regular, 88, 416, Color.FromArgb(0xD9, 255, 255, 255), TextAlignment.Left);
                 DrawPill(dc, badgeRect, badge, badgeSize);
-                dc.DrawRectangle(Brushes.White, null, new Rect(borderOuter, borderOuter, cardWidth, 320));
+                dc.DrawRectangle(Brushes.White, null, new Rect(borderOuter, borderOuter, cardWidth, footerHeight));
 
                 // Brand and stats row inside the white band.
                 double statSize = 40;

@@ -44,8 +44,7 @@ namespace PelsaTra.Views
 
         public static SymbolIcon Icon(SymbolRegular symbol, double size = 16, bool filled = false)
         {
-            var icon = new SymbolIcon { Symbol = symbol, FontSize = size, Filled = filled, VerticalAlignment = VerticalAlignment.Center };
-            return icon;
+            return new SymbolIcon { Symbol = symbol, FontSize = size, Filled = filled, VerticalAlignment = VerticalAlignment.Center };
         }
         /// <summary>App icon for window chrome.</summary>
         public static ImageSource AppIcon()

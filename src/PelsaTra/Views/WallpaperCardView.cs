@@ -188,7 +188,7 @@ public sealed class WallpaperCardView : Border
     {
         var icon = Theme.Icon(symbol, 15, filled);
         icon.SetResourceReference(Control.ForegroundProperty, filled ? "SystemFillColorCriticalBrush" : "TextFillColorSecondaryBrush");
-        var button = new Button
+        return new Button
         {
             Appearance = ControlAppearance.Transparent,
             Padding = new Thickness(6, 4, 6, 4),
@@ -196,7 +196,6 @@ public sealed class WallpaperCardView : Border
             Icon = icon,
             ToolTip = tooltip
         };
-        return button;
     }
 
     private void RefreshFavoriteIcon(Button button)

@@ -267,8 +267,7 @@ public abstract class WallpaperBrowsePage : Page
     private Border BuildCategoryChip(WallpaperCategory? category)
     {
         var isSelected = category == _selectedCategory;
-        var captured = category;
-        var text = category == null ? L10n.Tr("全部", "All") : L10n.Tr(captured!.Value.DisplayName(), captured.Value.EnglishName());
+        var text = category == null ? L10n.Tr("全部", "All") : L10n.Tr(category.Value.DisplayName(), category.Value.EnglishName());
 
         var chip = new Border
         {
@@ -295,9 +294,8 @@ public abstract class WallpaperBrowsePage : Page
                 // chip's current value.
                 var accent = Theme.Res("AccentFillColorDefaultBrush");
                 var accentText = Theme.Res("TextOnAccentFillColorPrimaryBrush");
-                var borderClear = new SolidColorBrush(Colors.Transparent);
                 if (accent != null) chip.Background = accent;
-                chip.BorderBrush = borderClear;
+                chip.BorderBrush = new SolidColorBrush(Colors.Transparent);
                 if (accentText != null) label.Foreground = accentText;
             }
             else
@@ -324,7 +322,7 @@ public abstract class WallpaperBrowsePage : Page
         chip.MouseLeave += (_, _) => ApplySelection(isSelected);
         chip.MouseLeftButtonDown += (_, _) =>
         {
-            _selectedCategory = captured;
+            _selectedCategory = category;
             BuildCategoryBar();
             RefreshGrid();
             RefreshHero();
@@ -337,7 +335,7 @@ public abstract class WallpaperBrowsePage : Page
     {
         var source = _selectedCategory.HasValue
             ? Library.WallpapersIn(_selectedCategory.Value)
-            : (IEnumerable<Wallpaper>)Library.Wallpapers;
+            : Library.Wallpapers;
         // 自定义壁纸属于用户自己的库，这里不显示。
         var filtered = source.Where(w => !w.IsCustom);
 
