@@ -518,7 +518,7 @@ public abstract class WallpaperBrowsePage : Page
         heroGrid.Children.Add(textColumn);
 
         // Feature highlights along the right edge.
-        var rotationColumn = new StackPanel
+        var highlightColumn = new StackPanel
         {
             VerticalAlignment = VerticalAlignment.Center,
             HorizontalAlignment = HorizontalAlignment.Right,
@@ -542,9 +542,9 @@ public abstract class WallpaperBrowsePage : Page
                 FontSize = 11,
                 Foreground = new SolidColorBrush(Color.FromArgb(208, 255, 255, 255)),
             });
-            rotationColumn.Children.Add(line);
+            highlightColumn.Children.Add(line);
         }
-        heroGrid.Children.Add(rotationColumn);
+        heroGrid.Children.Add(highlightColumn);
 
         card.Child = heroGrid;
         Theme.SetRoundedClip(heroGrid, 12);
